@@ -690,8 +690,6 @@ namespace C3dKaleidoscope
                 HandleInputs(isCameraSource);
             }
 
-            animating = true;
-
             // After a shape is selected and the half-second timer expires, a random kick of up to
             // ±0.025 per axis is added every five seconds. A spin that a tap set to zero stays
             // zero.

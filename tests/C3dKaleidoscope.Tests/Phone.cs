@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Phone.Controls;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
 using WindowsPhone;
 using Xunit;
 
@@ -89,6 +90,47 @@ namespace C3dKaleidoscope.Tests
                 System.Console.SetOut(old);
             }
             return output.ToString();
+        }
+
+        /// <summary>GamePage shown, with no tip shown or to come.</summary>
+        public GamePage OnGamePage()
+        {
+            while (!(Page is GamePage)) Console("back");
+            var page = (GamePage)Page;
+            Invoke(() =>
+            {
+                SetField(page, "tipNextTime", DateTime.MaxValue);
+                page.tipControl.Visibility = Visibility.Collapsed;
+            });
+            return page;
+        }
+
+        /// <summary>Lets the app's timers, which run on the clock, see what was fed.</summary>
+        public void Wait(int milliseconds = 80)
+        {
+            Thread.Sleep(milliseconds);
+            Frames(1);
+        }
+
+        /// <summary>The mouse finger, fed to TouchPanel as the host feeds the mouse.</summary>
+        public void Finger(TouchLocationState state, Vector2 position, int wait = 40)
+        {
+            Invoke(() => Touch(0, state, position, true));
+            Wait(wait);
+        }
+
+        public void Tap(Vector2 position)
+        {
+            Finger(TouchLocationState.Pressed, position);
+            Finger(TouchLocationState.Released, position, 80);
+        }
+
+        public void DoubleTap(Vector2 position)
+        {
+            Finger(TouchLocationState.Pressed, position, 20);
+            Finger(TouchLocationState.Released, position, 20);
+            Tap(position);
+            Wait(300);
         }
 
         public static object Field(object owner, string name)

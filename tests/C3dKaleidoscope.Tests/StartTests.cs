@@ -11,6 +11,7 @@ namespace C3dKaleidoscope.Tests
         {
             var host = TestHost.Shared;
             Assert.IsType<GamePage>(host.Page);
+            host.Invoke(() => GamePage.kaleidoscopeType = GamePage.KaleType.Kaleidoscope);
 
             var pixels = host.BackBuffer();
             var scope = new Color(64, 128, 192);
