@@ -112,6 +112,13 @@ namespace C3dKaleidoscope.Tests
             Frames(1);
         }
 
+        public SettingsPage OnSettingsPage()
+        {
+            OnGamePage();
+            Console("tap settings");
+            return (SettingsPage)Page;
+        }
+
         /// <summary>The mouse finger, fed to TouchPanel as the host feeds the mouse.</summary>
         public void Finger(TouchLocationState state, Vector2 position, int wait = 40)
         {
