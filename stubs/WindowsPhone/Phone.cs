@@ -59,28 +59,28 @@ namespace Microsoft.Phone.Controls
                 var type = XamlLoader.PageType(parts[0]);
                 if (type == null)
                 {
-                    NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(source));
+                    NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
                     return;
                 }
                 var page = (PhoneApplicationPage)Activator.CreateInstance(type);
                 page.NavigationContext.QueryString = (parts.Length > 1 ? parts[1].Split('&') : new string[0])
-                    .Select(p => p.Split('=', 2)).ToDictionary(p => Uri.UnescapeDataString(p[0]), p => p.Length > 1 ? Uri.UnescapeDataString(p[1]) : "");
-                Show(page, source, true);
+                    .Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+                Show(page, true);
             });
             return true;
         }
 
-        public void GoBack() => Run(() => Show(backStack.Pop(), null, false));
+        public void GoBack() => Run(() => Show(backStack.Pop(), false));
 
         /// <summary>The current page is left for a chooser (deactivated) ...</summary>
-        internal void Deactivate() => ((PhoneApplicationPage)Content).NavigatedFrom(new NavigationEventArgs(null));
+        internal void Deactivate() => ((PhoneApplicationPage)Content).NavigatedFrom(new NavigationEventArgs());
 
         /// <summary>... and navigated to again when it returns.</summary>
-        internal void Reactivate() => Run(() => Arrive((PhoneApplicationPage)Content, new NavigationEventArgs(null)));
+        internal void Reactivate() => Run(() => Arrive((PhoneApplicationPage)Content, new NavigationEventArgs()));
 
-        void Show(PhoneApplicationPage page, Uri uri, bool forward)
+        void Show(PhoneApplicationPage page, bool forward)
         {
-            var e = new NavigationEventArgs(uri);
+            var e = new NavigationEventArgs();
             if (Content is PhoneApplicationPage old)
             {
                 old.NavigatedFrom(e);
@@ -162,7 +162,6 @@ namespace Microsoft.Phone.Shell
     {
         Uri IconUri { get; set; }
         bool IsEnabled { get; set; }
-        string Text { get; set; }
     }
 
     public class ApplicationBarIconButton : IApplicationBarIconButton
@@ -206,7 +205,7 @@ namespace Microsoft.Phone.Shell
 
 namespace Microsoft.Phone.Tasks
 {
-    public enum TaskResult { None, OK, Cancel }
+    public enum TaskResult { OK, Cancel }
 
     public class TaskEventArgs : EventArgs
     {
@@ -288,9 +287,7 @@ namespace Microsoft.Devices
     /// <summary>Device stand-in: both cameras are there, and neither gives frames.</summary>
     public class PhotoCamera
     {
-        public PhotoCamera(CameraType type) => CameraType = type;
-
-        public CameraType CameraType { get; }
+        public PhotoCamera(CameraType type) { }
 
         public static bool IsCameraTypeSupported(CameraType type) => true;
     }

@@ -37,7 +37,7 @@ namespace System.Windows
         /// <summary>Raises UnhandledException; true when a handler marked it handled.</summary>
         internal bool OnUnhandledException(Exception e)
         {
-            var args = new ApplicationUnhandledExceptionEventArgs { ExceptionObject = e };
+            var args = new ApplicationUnhandledExceptionEventArgs();
             UnhandledException?.Invoke(this, args);
             return args.Handled;
         }
@@ -45,7 +45,6 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public Exception ExceptionObject { get; set; }
         public bool Handled { get; set; }
     }
 
@@ -351,18 +350,9 @@ namespace System.Windows.Media.Animation
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Uri uri) => Uri = uri;
-        public Uri Uri { get; }
-    }
+    public class NavigationEventArgs : EventArgs { }
 
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public NavigationFailedEventArgs(Uri uri) => Uri = uri;
-        public Uri Uri { get; }
-        public bool Handled { get; set; }
-    }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public sealed class NavigationContext
     {
@@ -468,7 +458,7 @@ namespace System.IO.IsolatedStorage
         }
 
         // One line a value: key, type, value.
-        public void Save()
+        void Save()
         {
             using var store = IsolatedStorageFile.GetUserStoreForApplication();
             using var writer = new StreamWriter(store.OpenFile(FileName, FileMode.Create));

@@ -13,14 +13,9 @@ namespace Microsoft.Xna.Framework
 {
     public class GameTimerEventArgs : EventArgs
     {
-        public GameTimerEventArgs(TimeSpan totalTime, TimeSpan elapsedTime)
-        {
-            TotalTime = totalTime;
-            ElapsedTime = elapsedTime;
-        }
+        public GameTimerEventArgs(TimeSpan totalTime) => TotalTime = totalTime;
 
         public TimeSpan TotalTime { get; }
-        public TimeSpan ElapsedTime { get; }
     }
 
     /// <summary>Driven by the host each frame while started; TotalTime counts from Start.</summary>
@@ -29,7 +24,6 @@ namespace Microsoft.Xna.Framework
         internal static readonly List<GameTimer> Started = new List<GameTimer>();
         readonly Stopwatch clock = new Stopwatch();
         TimeSpan? lastUpdate;
-        TimeSpan lastDraw;
 
         public TimeSpan UpdateInterval { get; set; } = TimeSpan.FromTicks(333333);
         public event EventHandler<EventArgs> FrameAction;
@@ -42,7 +36,6 @@ namespace Microsoft.Xna.Framework
             Started.Add(this);
             clock.Restart();
             lastUpdate = null;
-            lastDraw = TimeSpan.Zero;
         }
 
         public void Stop() => Started.Remove(this);
@@ -53,16 +46,11 @@ namespace Microsoft.Xna.Framework
             FrameAction?.Invoke(this, EventArgs.Empty);
             var now = clock.Elapsed;
             if (lastUpdate.HasValue && now - lastUpdate < UpdateInterval) return;
-            Update?.Invoke(this, new GameTimerEventArgs(now, now - (lastUpdate ?? now)));
+            Update?.Invoke(this, new GameTimerEventArgs(now));
             lastUpdate = now;
         }
 
-        internal void OnDraw()
-        {
-            var now = clock.Elapsed;
-            Draw?.Invoke(this, new GameTimerEventArgs(now, now - lastDraw));
-            lastDraw = now;
-        }
+        internal void OnDraw() => Draw?.Invoke(this, new GameTimerEventArgs(clock.Elapsed));
     }
 
     /// <summary>Hands out the host's graphics device.</summary>
