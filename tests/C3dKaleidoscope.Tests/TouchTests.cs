@@ -108,6 +108,7 @@ namespace C3dKaleidoscope.Tests
             Assert.Equal(type, GamePage.kaleidoscopeType);
             Assert.All(Shapes, s => Assert.Equal(s == target ? 1f : 0.01f, s.TargetScale));
 
+            host.Invoke(() => GamePage.rotChangeTimer = DateTime.MaxValue);
             var spin = Spin;
             host.Finger(TouchLocationState.Pressed, Centre);
             host.Finger(TouchLocationState.Moved, Centre + new Vector2(60, 30));
