@@ -54,13 +54,11 @@ namespace System.Windows
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
+        public RoutedPropertyChangedEventArgs(T newValue)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public T OldValue { get; }
         public T NewValue { get; }
     }
 
@@ -270,7 +268,7 @@ namespace System.Windows.Controls
             {
                 var old = this.value;
                 this.value = Math.Clamp(value, Minimum, Maximum);
-                if (old != this.value) ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>(old, this.value));
+                if (old != this.value) ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>(this.value));
             }
         }
     }
@@ -288,12 +286,10 @@ namespace System.Windows.Media
 {
     public class Brush { }
 
-    /// <summary>Shows a camera's preview; the stand-in camera has no frames, so it only keeps the camera.</summary>
+    /// <summary>Shows a camera's preview; the stand-in camera has no frames, so it shows nothing.</summary>
     public class VideoBrush : Brush
     {
-        public object Source { get; private set; }
-
-        public void SetSource(Microsoft.Devices.PhotoCamera camera) => Source = camera;
+        public void SetSource(Microsoft.Devices.PhotoCamera camera) { }
     }
 
     public struct Color
