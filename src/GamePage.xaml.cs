@@ -190,8 +190,10 @@ namespace C3dKaleidoscope
             // XNA can only draw while sharing mode is on. OnNavigatedFrom turns it off again.
             graphicsDevice.SetSharingMode(true);
 
+            if (spriteBatch != null) spriteBatch.Dispose();
             spriteBatch = new SpriteBatch(SharedGraphicsDeviceManager.Current.GraphicsDevice);
 
+            if (basicEffect != null) basicEffect.Dispose();
             basicEffect = new BasicEffect(graphicsDevice)
             {
                 VertexColorEnabled = true,
@@ -202,6 +204,7 @@ namespace C3dKaleidoscope
                 Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, graphicsDevice.Viewport.AspectRatio, 0.1f, 500.0f)
             };
 
+            if (cameraRenderTarget != null) cameraRenderTarget.Dispose();
             cameraRenderTarget = new RenderTarget2D(
                 graphicsDevice,
                 256, 256,
@@ -213,6 +216,7 @@ namespace C3dKaleidoscope
             // ShowCamera switches the texture.
             if (curSource == inputSource.image)
             {
+                if (cameraInput != null) cameraInput.Dispose();
                 cameraInput = new PhotoCamera(CameraType.Primary);
                 viewFinder.SetSource(cameraInput);
             }
@@ -1061,6 +1065,7 @@ namespace C3dKaleidoscope
                 switch (curSource)
                 {
                     case inputSource.backCamera:
+                        if (cameraInput != null) cameraInput.Dispose();
                         cameraInput = new PhotoCamera(CameraType.Primary);
                         viewFinder.SetSource(cameraInput);
                         // The camera is shown through the render target that OnDraw fills each
@@ -1068,6 +1073,7 @@ namespace C3dKaleidoscope
                         basicEffect.Texture = cameraRenderTarget;
                         break;
                     case inputSource.frontCamera:
+                        if (cameraInput != null) cameraInput.Dispose();
                         cameraInput = new PhotoCamera(CameraType.FrontFacing);
                         viewFinder.SetSource(cameraInput);
                         basicEffect.Texture = cameraRenderTarget;
@@ -1102,6 +1108,7 @@ namespace C3dKaleidoscope
                 case inputSource.backCamera:
                     iconUrl = "/icons/appbar.back.rest.png";
                     break;
+                case inputSource.loadedTexture:
                 case inputSource.image:
                     iconUrl = "/icons/appbar.landscape.rest.png";
                     break;
@@ -1118,6 +1125,7 @@ namespace C3dKaleidoscope
             PresentationParameters pp = graphicsDevice.PresentationParameters;
 
             // A new full back-buffer target is created for every capture.
+            if (CaptureRenderTarget != null) CaptureRenderTarget.Dispose();
             CaptureRenderTarget = new RenderTarget2D(
                 graphicsDevice,
                 pp.BackBufferWidth,
@@ -1144,7 +1152,7 @@ namespace C3dKaleidoscope
         private void captureButton_Click(object sender, EventArgs e)
         {
             // The flag blocks re-entry while a save is running. It is cleared even when the save
-            // throws, and the saved message shows either way.
+            // throws, and the saved message shows only when the save succeeds.
             if (!savingScreen)
             {
                 savingScreen = true;
@@ -1155,10 +1163,10 @@ namespace C3dKaleidoscope
                 {
                     WriteableBitmap pic = ConvertTextureToWriteableBitmap(temp);
                     pic.SaveToMediaLibrary("Kaleidoscope.jpg", false);
+                    ShowSavedMessage.Begin();
                 }
                 catch { }
                 savingScreen = false;
-                ShowSavedMessage.Begin();
             }
         }
 
@@ -1187,7 +1195,9 @@ namespace C3dKaleidoscope
         internal static void SetImage(PhotoResult e)
         {
             // Called from outside the page, so sharing mode is switched on just long enough to
-            // create the texture. The photo is loaded at 256 by 256.
+            // create the texture. The photo is loaded at 256 by 256. The device is fetched here
+            // too: after a tombstone no GamePage has been made yet to set it.
+            graphicsDevice = SharedGraphicsDeviceManager.Current.GraphicsDevice;
             graphicsDevice.SetSharingMode(true);
             if (e.TaskResult == TaskResult.OK)
             {

@@ -427,14 +427,12 @@ namespace C3dKaleidoscope
             be.View = view;
             be.Texture = texture;
             be.Projection = projection;
-            // The pass is applied before Alpha is set below, so the alpha used is set one draw
-            // late.
+            be.Alpha = AlphaAmt;
             be.CurrentTechnique.Passes[0].Apply();
 
             g.SamplerStates[0] = linearMirror;
 
             be.GraphicsDevice.BlendState = BlendState.AlphaBlend;
-            be.Alpha = AlphaAmt;
             g.DrawUserPrimitives<VertexPositionNormalTexture>(PrimitiveType.TriangleList,
                                                              vertices,
                                                              0,

@@ -19,9 +19,13 @@ namespace C3dKaleidoscope
         /// </summary>
         private bool isLoaded = false;
         private GamePage srcPage = null;
+        // Made and subscribed in the constructor, so that a page made again after the app was
+        // tombstoned while the chooser was open still receives the picked photo.
+        PhotoChooserTask photoTask = new PhotoChooserTask();
         public SettingsPage()
         {
             this.InitializeComponent();
+            photoTask.Completed += new EventHandler<PhotoResult>(photoTask_Completed);
             this.Loaded += new RoutedEventHandler(SettingsPage_Loaded);
             radKaleidoscope.Visibility = System.Windows.Visibility.Visible;
             radTeleidoscope.Visibility = System.Windows.Visibility.Visible;
@@ -184,12 +188,9 @@ namespace C3dKaleidoscope
         }
         private void loadImage_Click(object sender, RoutedEventArgs e)
         {
-            PhotoChooserTask photoTask;
-            photoTask = new PhotoChooserTask();
             // The chooser crops the photo to a 480 by 480 square.
             photoTask.PixelHeight = 480;
             photoTask.PixelWidth = 480;
-            photoTask.Completed += new EventHandler<PhotoResult>(photoTask_Completed);
             photoTask.Show();
         }
         void photoTask_Completed(object sender, PhotoResult e)

@@ -78,6 +78,16 @@ namespace Microsoft.Phone.Controls
         /// <summary>... and navigated to again when it returns.</summary>
         internal void Reactivate() => Run(() => Arrive((PhoneApplicationPage)Content, new NavigationEventArgs()));
 
+        /// <summary>The app was tombstoned meanwhile: the current page is made again, with its query.</summary>
+        internal void Recreate()
+        {
+            var old = (PhoneApplicationPage)Content;
+            var page = (PhoneApplicationPage)Activator.CreateInstance(old.GetType());
+            page.NavigationContext.QueryString = old.NavigationContext.QueryString;
+            page.NavigationService = old.NavigationService;
+            Content = page;
+        }
+
         void Show(PhoneApplicationPage page, bool forward)
         {
             var e = new NavigationEventArgs();
@@ -252,9 +262,15 @@ namespace Microsoft.Phone.Tasks
     /// <summary>
     /// The app is deactivated and the host asks on the console for a photo's path. The answer raises Completed
     /// (OK with the file, or Cancel for an empty line or a missing file), then the page is navigated to again.
+    /// When the phone tombstones the app meanwhile, the page is made again first and only a chooser that the new
+    /// page made gets Completed.
     /// </summary>
     public sealed class PhotoChooserTask
     {
+        static PhotoChooserTask latest;
+
+        public PhotoChooserTask() => latest = this;
+
         public int PixelHeight { get; set; }
         public int PixelWidth { get; set; }
         public event EventHandler<PhotoResult> Completed;
@@ -268,8 +284,15 @@ namespace Microsoft.Phone.Tasks
             PhoneHost.Current.Ask(path =>
             {
                 Shell.PhoneApplicationService.Current.OnActivated();
+                var task = this;
+                if (PhoneHost.TombstoneWhileChoosing)
+                {
+                    latest = null;
+                    frame.Recreate();
+                    task = latest;
+                }
                 var found = path.Length > 0 && File.Exists(path);
-                Completed?.Invoke(this, new PhotoResult
+                task?.Completed?.Invoke(task, new PhotoResult
                 {
                     TaskResult = found ? TaskResult.OK : TaskResult.Cancel,
                     ChosenPhoto = found ? File.OpenRead(path) : null
@@ -284,10 +307,14 @@ namespace Microsoft.Devices
 {
     public enum CameraType { Primary, FrontFacing }
 
-    /// <summary>Device stand-in: both cameras are there, and neither gives frames.</summary>
-    public class PhotoCamera
+    /// <summary>Device stand-in: both cameras are there, and neither gives frames. Open counts the cameras held.</summary>
+    public class PhotoCamera : IDisposable
     {
-        public PhotoCamera(CameraType type) { }
+        internal static int Open;
+
+        public PhotoCamera(CameraType type) => Open++;
+
+        public void Dispose() => Open--;
 
         public static bool IsCameraTypeSupported(CameraType type) => true;
     }

@@ -55,6 +55,9 @@ namespace WindowsPhone
         /// <summary>Set by GraphicsDevice.SetSharingMode: XNA draws the screen.</summary>
         internal static bool SharingMode { get; set; }
 
+        /// <summary>Set by a test: the phone tombstones the app while a chooser is open.</summary>
+        internal static bool TombstoneWhileChoosing { get; set; }
+
         /// <summary>Creates the app, raises Launching and navigates the root frame to the start page.</summary>
         protected override void Initialize()
         {

@@ -2,6 +2,7 @@ using System;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows;
+using Microsoft.Devices;
 using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -95,13 +96,16 @@ namespace C3dKaleidoscope.Tests
                 GamePage.loadedTexture = new Texture2D(host.GraphicsDevice, 1, 1);
             });
             Assert.Equal("backCamera /icons/appbar.back.rest.png", Tap());
+            var cameras = PhotoCamera.Open;
             Assert.Equal("frontCamera /icons/appbar.front.rest.png", Tap());
-            Assert.Equal("loadedTexture ", Tap());
+            Assert.Equal("loadedTexture /icons/appbar.landscape.rest.png", Tap());
             Assert.Equal("image /icons/appbar.landscape.rest.png", Tap());
             host.Invoke(() => GamePage.loadedTexture = null);
             Tap();
             Tap();
             Assert.Equal("image /icons/appbar.landscape.rest.png", Tap());
+            host.Console("tap settings", "back");
+            Assert.Equal(cameras, PhotoCamera.Open);
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using System.Windows;
 using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using WindowsPhone;
 using Xunit;
 
 namespace C3dKaleidoscope.Tests
@@ -55,6 +56,15 @@ namespace C3dKaleidoscope.Tests
             Assert.Equal(GamePage.inputSource.loadedTexture, GamePage.curSource);
             Assert.Equal((256, 256), (GamePage.loadedTexture.Width, GamePage.loadedTexture.Height));
             Assert.Contains(host.BackBuffer(), c => c == Color.Red);
+
+            // Tombstoned while choosing: the page is made again, and, as in the new process, no GamePage has set the device.
+            host.OnSettingsPage();
+            host.Invoke(() => (GamePage.curSource, GamePage.graphicsDevice) = (GamePage.inputSource.image, null));
+            PhoneHost.TombstoneWhileChoosing = true;
+            host.Console("tap loadImage", path);
+            PhoneHost.TombstoneWhileChoosing = false;
+            Assert.IsType<GamePage>(host.Page);
+            Assert.Equal(GamePage.inputSource.loadedTexture, GamePage.curSource);
             host.Console("tap source");
         }
 
