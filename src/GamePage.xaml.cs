@@ -737,7 +737,7 @@ namespace C3dKaleidoscope
             if(isCameraSource)
             {
                 cameraPanFactor = MathHelper.Clamp(cameraPanFactor, -0.5f, 0.5f);
-                center.Y = (float)(0.5f + cameraPanFactor);
+                center.Y = 0.5f + cameraPanFactor;
                 center.X = 0.5f;
             }
 
@@ -1158,10 +1158,9 @@ namespace C3dKaleidoscope
                 savingScreen = true;
 
                 CaptureCurrentScreen();
-                Texture2D temp = CaptureRenderTarget;
                 try
                 {
-                    WriteableBitmap pic = ConvertTextureToWriteableBitmap(temp);
+                    WriteableBitmap pic = ConvertTextureToWriteableBitmap(CaptureRenderTarget);
                     pic.SaveToMediaLibrary("Kaleidoscope.jpg", false);
                     ShowSavedMessage.Begin();
                 }
@@ -1336,7 +1335,6 @@ namespace C3dKaleidoscope
                     isostoreLocation = isostoreLocation.Replace("<", "").Replace(">", "");
 
                     CaptureCurrentScreen();
-                    Texture2D temp = CaptureRenderTarget;
                     using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         string dirName = Path.GetDirectoryName(isostoreLocation);
@@ -1347,11 +1345,9 @@ namespace C3dKaleidoscope
 
                         using (var isoStream = isoStore.OpenFile(isostoreLocation, FileMode.Create))
                         {
-                            WriteableBitmap writeableBitmap = ConvertTextureToWriteableBitmap(temp);
+                            WriteableBitmap writeableBitmap = ConvertTextureToWriteableBitmap(CaptureRenderTarget);
 
                             int border = 10;
-                            float tab = (1.0f * writeableBitmap.PixelWidth / writeableBitmap.PixelHeight);
-                            tab = tab < 1.25f ? 1.25f : 1.0f;
                             int w = 80;
                             var wb = new WriteableBitmap(w, w);
                             wb.FillRectangle(0, 0, wb.PixelWidth, wb.PixelHeight, System.Windows.Media.Color.FromArgb(255, 32, 32, 32));

@@ -48,9 +48,6 @@ namespace C3dKaleidoscope
             center = viewPort.Project(Vector3.Zero, effect.Projection, effect.View, effect.World);
 
             center1 = viewPort.Unproject(new Vector3(position, center.Z), effect.Projection, effect.View, effect.World);
-            Vector3 direction = viewPort.Unproject(new Vector3(position, 1), effect.Projection, effect.View, effect.World);
-            // direction is computed but never used in the result.
-            direction = Vector3.Normalize(direction - center1);
             Vector3 centerPoint = Vector3.Transform(Shape.Center, Shape.World);
 
             float mag = (center1 - centerPoint).Length();

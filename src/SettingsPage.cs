@@ -238,10 +238,9 @@ namespace C3dKaleidoscope
         {
             if (isLoaded)
             {
-                var value = mirrored.IsChecked;
                 // IsChecked is a nullable bool, so only true counts as checked; null and false
                 // both turn mirroring off.
-                GamePage.ChangeMirror3DFaces(value==true && value==true);
+                GamePage.ChangeMirror3DFaces(mirrored.IsChecked == true);
             }
         }
  
@@ -249,9 +248,8 @@ namespace C3dKaleidoscope
         {
             if (isLoaded)
             {
-                var value = showMoreTips.IsChecked;
                 // Unlike mirroring, this setting is also saved here, so it persists.
-                GamePage.ShowMoreTips = value==true && value==true;
+                GamePage.ShowMoreTips = showMoreTips.IsChecked == true;
                 GamePage.SaveSetting("ShowMoreTips", GamePage.ShowMoreTips);
             }
         }
