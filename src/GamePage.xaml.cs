@@ -143,7 +143,7 @@ namespace C3dKaleidoscope
             gameTimer.Update += OnUpdate;
             gameTimer.Draw += OnDraw;
 
-            LayoutUpdated += MainPage_LayoutUpdated;
+            LayoutUpdated += GamePage_LayoutUpdated;
 
             PhoneApplicationService.Current.UserIdleDetectionMode = IdleDetectionMode.Disabled;
 
@@ -155,7 +155,7 @@ namespace C3dKaleidoscope
             ShowMoreTips = LoadSettingBool("ShowMoreTips", null);
         }
 
-        void MainPage_LayoutUpdated(object sender, EventArgs e)
+        void GamePage_LayoutUpdated(object sender, EventArgs e)
         {
             // Layout can fire before the page has a size. The renderers are rebuilt only when the
             // camera rectangle's size differs from the current texture.
@@ -330,13 +330,12 @@ namespace C3dKaleidoscope
             // / 2) further right, which staggers them into a triangular lattice. With 8 items
             // there are 64 vertices.
             vertices = new VertexPositionColorTexture[numItems * numItems];
-            bool doOdd;
+            bool evenRow;
             for (int i = 0; i < numItems; i++)
             {
-                // An even row index makes doOdd true. That row starts without the half-step
-                // offset.
-                doOdd = i / 2 * 2 == i;
-                float x = doOdd ? 0 : (dx / 2);
+                // An even row starts without the half-step offset.
+                evenRow = i / 2 * 2 == i;
+                float x = evenRow ? 0 : (dx / 2);
                 x -= 2f;
                 for (int j = 0; j < numItems; j++)
                 {
@@ -361,7 +360,7 @@ namespace C3dKaleidoscope
             {
                 for (short j = 0; j < numItems - 1; j++)
                 {
-                    doOdd = (i / 2) * 2 == i;
+                    evenRow = (i / 2) * 2 == i;
                     short m = (short)(i * numItems + j);
                     if (i < numItems - 1)
                     {
@@ -370,7 +369,7 @@ namespace C3dKaleidoscope
                         // Even rows link straight down (m + numItems). Odd rows link down and to
                         // the right (m + numItems + 1). This matches the stagger set up in the
                         // vertex loop.
-                        indices[l++] = (short)(m + numItems + (doOdd ? 0 : 1));
+                        indices[l++] = (short)(m + numItems + (evenRow ? 0 : 1));
                     }
 
                     if (i > 0)
@@ -379,7 +378,7 @@ namespace C3dKaleidoscope
                         indices[l++] = (short)(m + 1);
                         // This is the same stagger rule as the downward triangle, but it links up
                         // to the previous row.
-                        indices[l++] = (short)(m - numItems + (doOdd ? 0 : 1));
+                        indices[l++] = (short)(m - numItems + (evenRow ? 0 : 1));
                     }
                 }
             }
@@ -395,10 +394,10 @@ namespace C3dKaleidoscope
 
             int curIndex = 0;
 
-            // Angles are in radians. Each segment spans margin = 2π / cnt and is centred on
-            // height, which starts at π / 6 and advances by margin at the end of every pass.
-            double height = MathHelper.Pi / 6;
-            double margin = MathHelper.TwoPi / cnt;
+            // Angles are in radians. Each segment spans segmentAngle = 2π / cnt and is centred on
+            // angle, which starts at π / 6 and advances by segmentAngle at the end of every pass.
+            double angle = MathHelper.Pi / 6;
+            double segmentAngle = MathHelper.TwoPi / cnt;
 
             for (int i = 0; i < cnt; i++)
             {
@@ -406,8 +405,8 @@ namespace C3dKaleidoscope
                 // we need to create 8 triangles for each segment
                 // in order to wrap them automatically
 
-                Vector3 v1 = CalcVect(0, 0, (height + margin / 2));
-                Vector3 v2 = CalcVect(0, 0, (height - margin / 2));
+                Vector3 v1 = CalcVect(0, 0, (angle + segmentAngle / 2));
+                Vector3 v2 = CalcVect(0, 0, (angle - segmentAngle / 2));
                 Vector3 v3 = (v1 + v2) / 2;
                 // v4 is the sum of two unit vectors, not their midpoint. It sits past the rim, so
                 // the back part extends the segment outward to v1 × 2 and v2 × 2.
@@ -519,7 +518,7 @@ namespace C3dKaleidoscope
                     Color.White,
                     Vector2.Zero);
 
-                height += margin;
+                angle += segmentAngle;
             }
         }
 
@@ -550,11 +549,11 @@ namespace C3dKaleidoscope
                 case KaleType.Teleidoscope:
                     for (int i = 0; i < numItems; i++)
                     {
-                        bool doOdd = i / 2 * 2 == i;
+                        bool evenRow = i / 2 * 2 == i;
                         // The starting corner is shifted by two on odd rows, so neighbouring
                         // vertices in the staggered grid always take different corners of the
                         // source triangle.
-                        short l = (short)(doOdd ? 0 : 2);
+                        short l = (short)(evenRow ? 0 : 2);
                         for (int j = 0; j < numItems; j++)
                         {
                             vertices[k].TextureCoordinate = uv[l++];
@@ -1300,11 +1299,11 @@ namespace C3dKaleidoscope
         public static WriteableBitmap ConvertTextureToWriteableBitmap(Texture2D texture2D)
         {
             WriteableBitmap writeableBitmap = new WriteableBitmap(texture2D.Width, texture2D.Height);
-            int texWid = texture2D.Width * texture2D.Height;
-            int[] pic = new int[texWid];
+            int pixelCount = texture2D.Width * texture2D.Height;
+            int[] pic = new int[pixelCount];
             texture2D.GetData(pic);
 
-            for(int i = 0; i < texWid; i++)
+            for(int i = 0; i < pixelCount; i++)
             {
                 byte a = (byte)((pic[i] >> 24) & 0xFF);
                 byte r = (byte)((pic[i] >> 16) & 0xFF);
@@ -1324,12 +1323,12 @@ namespace C3dKaleidoscope
         {
             if (tappedShape != null)
             {
-                var curFlag = tappedShape.Shape.Name;
+                var shapeName = tappedShape.Shape.Name;
                 // The true branch creates a tile and the false branch deletes the existing one,
-                // following CheckFlagIsPinned's return value.
-                if (CheckFlagIsPinned(curFlag))
+                // following CheckShapeIsUnpinned's return value.
+                if (CheckShapeIsUnpinned(shapeName))
                 {
-                    string isostoreLocation = "/Shared/ShellContent/Tile_" + curFlag + ".jpg";
+                    string isostoreLocation = "/Shared/ShellContent/Tile_" + shapeName + ".jpg";
                     // Angle brackets are stripped from the shape name before it is used as a file
                     // name.
                     isostoreLocation = isostoreLocation.Replace("<", "").Replace(">", "");
@@ -1373,16 +1372,16 @@ namespace C3dKaleidoscope
                     StandardTileData td = new StandardTileData();
                     td.BackgroundImage = new Uri("isostore:" + isostoreLocation);
                     td.BackBackgroundImage = new Uri("", UriKind.Relative);
-                    td.Title = curFlag;
+                    td.Title = shapeName;
 
                     // The ID query value is what OnNavigatedTo matches against Shape.Name to
                     // reselect this shape when the tile is launched.
-                    ShellTile.Create(new Uri("/GamePage.xaml?ID=" + curFlag, UriKind.RelativeOrAbsolute), td);
+                    ShellTile.Create(new Uri("/GamePage.xaml?ID=" + shapeName, UriKind.RelativeOrAbsolute), td);
                 } else
                 {
-                    // Only reached when CheckFlagIsPinned returned false, so a matching tile
+                    // Only reached when CheckShapeIsUnpinned returned false, so a matching tile
                     // existed at that check.
-                    var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("ID=" + curFlag));
+                    var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("ID=" + shapeName));
                     // remove it
                     tile.Delete();
                 }
@@ -1390,13 +1389,13 @@ namespace C3dKaleidoscope
             SetPinIcon();
         }
 
-        private bool CheckFlagIsPinned(string curFlag)
+        private bool CheckShapeIsUnpinned(string shapeName)
         {
             // Returns true when no live tile's navigation URI contains "ID=" plus this name, which
             // means true when the shape has no tile yet. Both callers branch on that meaning: true
             // creates a tile, false deletes one. Matching uses Contains, so a name that is a
             // prefix of another name can match the longer name's tile.
-            return ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("ID=" + curFlag)) == null;
+            return ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("ID=" + shapeName)) == null;
         }
 
         private void SetPinIcon()
@@ -1413,7 +1412,7 @@ namespace C3dKaleidoscope
                 pinButton.IsEnabled = true;
                 // The pin icon shows when the shape has no tile, and the unpin icon shows when a
                 // tile exists.
-                pinButton.IconUri = CheckFlagIsPinned(tappedShape.Shape.Name) ? new Uri("/icons/appbar.pin.rest.png", UriKind.Relative) :
+                pinButton.IconUri = CheckShapeIsUnpinned(tappedShape.Shape.Name) ? new Uri("/icons/appbar.pin.rest.png", UriKind.Relative) :
                     new Uri("/icons/appbar.unpin.rest.png", UriKind.Relative);
             }
         }

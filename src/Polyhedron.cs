@@ -44,13 +44,13 @@ namespace C3dKaleidoscope
         {
             Viewport viewPort = effect.GraphicsDevice.Viewport;
 
-            Vector3 center, center1;
+            Vector3 center, tapPoint;
             center = viewPort.Project(Vector3.Zero, effect.Projection, effect.View, effect.World);
 
-            center1 = viewPort.Unproject(new Vector3(position, center.Z), effect.Projection, effect.View, effect.World);
+            tapPoint = viewPort.Unproject(new Vector3(position, center.Z), effect.Projection, effect.View, effect.World);
             Vector3 centerPoint = Vector3.Transform(Shape.Center, Shape.World);
 
-            float mag = (center1 - centerPoint).Length();
+            float mag = (tapPoint - centerPoint).Length();
 
             return mag < Scale;
         }

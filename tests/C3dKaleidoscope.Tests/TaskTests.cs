@@ -99,7 +99,7 @@ namespace C3dKaleidoscope.Tests
             var onCube = host.OnGamePage();
             var pin = (ApplicationBarIconButton)onCube.ApplicationBar.Buttons[2];
             bool Unpinned(string shape) => host.Invoke(() => (bool)typeof(GamePage)
-                .GetMethod("CheckFlagIsPinned", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(onCube, new object[] { shape }));
+                .GetMethod("CheckShapeIsUnpinned", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(onCube, new object[] { shape }));
             Assert.Equal("Cube", ((PolyObject)TestHost.Field(typeof(GamePage), "tappedShape")).Shape.Name);
             Assert.Equal("/icons/appbar.pin.rest.png", pin.IconUri.OriginalString);
 
