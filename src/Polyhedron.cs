@@ -125,7 +125,7 @@ namespace C3dKaleidoscope
             Vector3.Dot(ref edge1, ref directionCrossEdge2, out determinant);
 
             //don't cull division by zero
-            if (determinant > -1e-45f && determinant < float.Epsilon)
+            if (determinant > -float.Epsilon && determinant < float.Epsilon)
             {
                 result = null;
                 return;
