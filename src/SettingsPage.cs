@@ -153,9 +153,9 @@ namespace C3dKaleidoscope
         void item_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             FeatureItemControl item = (FeatureItemControl)sender;
-            foreach (FeatureItemControl I in featureList.Children)
-                if (item!=I && I.itemDetail.Visibility == System.Windows.Visibility.Visible)
-                    I.itemDetail.Visibility = System.Windows.Visibility.Collapsed;
+            foreach (FeatureItemControl other in featureList.Children)
+                if (item!=other && other.itemDetail.Visibility == System.Windows.Visibility.Visible)
+                    other.itemDetail.Visibility = System.Windows.Visibility.Collapsed;
             item.itemDetail.Visibility = System.Windows.Visibility.Visible;            
         }
 
