@@ -82,7 +82,8 @@ namespace WindowsPhone
                     else Command(line);
                 });
             }
-            while (invoked.TryDequeue(out var action)) action();
+            // Only the actions queued before this loop: one queued meanwhile runs next frame, after that frame's lines.
+            for (int count = invoked.Count; count > 0 && invoked.TryDequeue(out var action); count--) action();
             foreach (var due in timed.Where(t => t.At <= DateTime.Now).ToList())
             {
                 timed.Remove(due);
